@@ -219,7 +219,7 @@ namespace ToolCubeMachine {
             }
 
             // The result of the vend is the result of the issue.
-            return _machineInterface.VendSelection(packet);
+            return (bool)_machineInterface.VendSelection(packet);
         }
 
         #endregion
