@@ -360,7 +360,7 @@ namespace ToolCubeMachine
             status = CubeFlags.NoFlags;
             if (IsDebug)
             {
-                status = CubeFlags.VendComplete;
+                status = CubeFlags.Active | CubeFlags.HomePosition | CubeFlags.VendComplete;
                 return true;
             }
 
