@@ -16,7 +16,6 @@ namespace ToolCubeBoard
     {
         // The bits of the status byte, as ToolCubeInterface.CubeFlags reads them.
         public const byte HomePosition = 0x01;
-        public const byte HomeNotDetected = 0x02;
         public const byte VendComplete = 0x04;
         public const byte VendInProgress = 0x08;
         public const byte SpeedFault = 0x10;
