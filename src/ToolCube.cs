@@ -196,7 +196,8 @@ namespace ToolCubeMachine {
                     int drawer = 1;
                     // The group has > 1 drawer, we need/can display which one we want to open
                     if(UiUtilities.GetQuantity(0, out drawer, ATRMessage.Enter_group_drawer_index)) {
-                        // Check for upperbound
+                        // Check for lowerbound and upperbound
+                        if(drawer < 1) drawer = 1;
                         if(drawer > packet.Groups) drawer = packet.Groups;
                         // Decrement the drawer by 1 since we want to use as an offset
                         drawer--;
@@ -338,13 +339,15 @@ namespace ToolCubeMachine {
         public bool Return(string bin, int returnQuantity) {
             STATION sBin = WORMapperBusinessBase<STATION>.Get(bin);
             if(sBin != null) {
-                // The shared _redo flag is read by Issue. If Issue throws, it is not reset to
-                // false, so the next issue would run as a redo.
+                // The shared _redo flag is read by Issue. It is reset even when Issue throws, so
+                // the next issue does not run as a redo.
                 _redo = true;
                 // A null bin quantity counts as 0.
-                bool ret = Issue(bin, returnQuantity, sBin.BinQuantity ?? 0);
-                _redo = false;
-                return ret;
+                try {
+                    return Issue(bin, returnQuantity, sBin.BinQuantity ?? 0);
+                } finally {
+                    _redo = false;
+                }
             } else {
                 return false;
             }
@@ -361,9 +364,11 @@ namespace ToolCubeMachine {
                 _redo = true;
                 // A redo always requests quantity 1, which takes the issue path rather than
                 // count/receive.
-                bool ret = Issue(cribBin, 1, sBin.BinQuantity ?? 0);
-                _redo = false;
-                return ret;
+                try {
+                    return Issue(cribBin, 1, sBin.BinQuantity ?? 0);
+                } finally {
+                    _redo = false;
+                }
             } else {
                 return false;
             }

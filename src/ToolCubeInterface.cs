@@ -243,8 +243,9 @@ namespace ToolCubeMachine
 
                     status = this.GetStatus();
                 }
-                // A vend that ends on a good status counts as success, even without VendComplete.
-                result = StatusOk(status);
+                // A vend whose packets were accepted and that ends on a good status counts as
+                // success, even without VendComplete.
+                result = result && StatusOk(status);
             }
             else
                 result = false;
@@ -273,14 +274,14 @@ namespace ToolCubeMachine
                     string description = string.Empty;
                     // STATION.Get is keyed by the crib-bin. When it finds nothing, the logged
                     // description stays empty.
-                    STATION _Station = STATION.Get(first.CribBin);
+                    STATION _Station = first == null ? null : STATION.Get(first.CribBin);
                     if (_Station != null)
                     {
                         description = _Station.Description1;
                     }
 
 
-                    string message = string.Format(ValviVik.PrireZa.BOL.Properties.Resources.IDS_SAFETYERRORTRANSACTIONRECORDEDTHEPRODUCTWASNOTRECEIVED, Crib, first.CribBin, description);
+                    string message = string.Format(ValviVik.PrireZa.BOL.Properties.Resources.IDS_SAFETYERRORTRANSACTIONRECORDEDTHEPRODUCTWASNOTRECEIVED, Crib, first?.CribBin, description);
                     ValviVik.ATR.BOL.EventLogger.Log(message, ValviVik.PrireZa.Data.EventLogTypes.Warning, "TOOLCUBE", ATRLiteManager.Global.CurrentEmployee); //EL
                 }
                 else if ((status & CubeFlags.PossibleJam) != CubeFlags.NoFlags) //possible jam

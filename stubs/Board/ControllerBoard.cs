@@ -27,6 +27,7 @@ namespace ToolCubeBoard
         private readonly TextWriter _log;
         private readonly ConcurrentQueue<byte> _nextStatuses = new ConcurrentQueue<byte>();
         private int _statusRequestsSinceVend = -1;
+        private char _ignoreNext;
 
         public ControllerBoard(TextWriter log)
         {
@@ -45,6 +46,15 @@ namespace ToolCubeBoard
         public void AnswerNext(params byte[] statuses)
         {
             foreach (byte status in statuses) _nextStatuses.Enqueue(status);
+        }
+
+        /// <summary>
+        /// Leaves the next packet of this command unanswered and not acted on, as when the board
+        /// did not take it. Only tests call it.
+        /// </summary>
+        public void IgnoreNext(char command)
+        {
+            _ignoreNext = command;
         }
 
         /// <summary>
@@ -85,6 +95,11 @@ namespace ToolCubeBoard
             char command = (char)packet[4];
             int address = packet[5] - 0x80;
             _log.WriteLine("board: {0} station {1} row {2} column {3} data 0x{4:X2}", command, packet[3] - 0x80, address / 16, address % 16, packet[6]);
+            if (command == _ignoreNext)
+            {
+                _ignoreNext = '\0';
+                return new byte[0];
+            }
             switch (command)
             {
                 case 'S':

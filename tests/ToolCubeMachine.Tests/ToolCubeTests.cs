@@ -33,6 +33,11 @@ namespace ToolCubeMachine.Tests
             Assert.Equal(new byte[] { (byte)'H', Address(5), 0xC4 }, packets[vend - 1][4..7]);
             Assert.Equal(new byte[] { 0x02, 0x30, 0x30, 0x80 + Rig.Station, (byte)'V', Address(5), 0x82 }, packets[vend][0..7]);
             Assert.Equal(0x03, packets[vend][9]);
+
+            // A vend packet that the board does not take fails the issue, though the board is idle.
+            rig.Board.IgnoreNext('V');
+            Assert.False(rig.Cube.Issue("10-5-2-3", 2, 20));
+            Assert.Contains("Unspecified error", rig.Output.ToString());
         }
 
         [Fact]
