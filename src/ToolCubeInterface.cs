@@ -91,8 +91,8 @@ namespace ToolCubeMachine
 //STX
             buff[0] = 0x02;
 //W2 //AddressID (All ones (0xFF) reserved for broadcast, All 0’s (0x00) for all controllers boards to send status)
-            buff[1] = (byte)0x30;
-            buff[2] = (byte)0x30;
+            buff[1] = 0x30;
+            buff[2] = 0x30;
 //#
             buff[3] = (byte)(0x80 + Station);
 //O
@@ -102,12 +102,9 @@ namespace ToolCubeMachine
             buff[6] = 0xFF;
 
 //56
-            Int32 sum = (Int32)buff[1] + buff[2] + buff[3] + buff[4] + buff[5] + buff[6];
-            byte valueForThetaCeeA = (byte)(sum | 0xF0);
-            byte valueForThetaCeeB = (byte)(sum | 0x0F);
-
-            buff[7] = valueForThetaCeeA;
-            buff[8] = valueForThetaCeeB;
+            Int32 sum = buff[1] + buff[2] + buff[3] + buff[4] + buff[5] + buff[6];
+            buff[7] = (byte)(sum | 0xF0);
+            buff[8] = (byte)(sum | 0x0F);
 //ETX
             buff[9] = 0x03;
 //L
@@ -139,7 +136,7 @@ namespace ToolCubeMachine
             CubeFlags status = this.GetStatus();
             // Success needs a good status, no vend in progress and the home bit set. Any other
             // good status is reported as an open drawer.
-            Boolean goodStatus = (StatusOk(status));
+            Boolean goodStatus = StatusOk(status);
             if(goodStatus)
             {
                 if((status & CubeFlags.VendInProgress) != CubeFlags.VendInProgress && (status & CubeFlags.HomePosition) != CubeFlags.NoFlags)
@@ -188,23 +185,20 @@ namespace ToolCubeMachine
 //STX
                     buff[0] = 0x02;
 //W2 //(All ones (FF) reserved for broadcast, All 0’s (00) for all controllers boards to send status)
-                    buff[1] = (byte)0x30; //0x30
-                    buff[2] = (byte)0x30; //0x30
+                    buff[1] = 0x30;
+                    buff[2] = 0x30;
 //#
                     buff[3] = (byte)(0x80 + Station);
 //O
                     buff[4] = (byte)(first.VendForCountOrReceive?'O':'V');
 //3C
-                    buff[5] = (byte)(0x80 + ((byte)first.Row * 16) + (byte)first.Column);
+                    buff[5] = (byte)(0x80 + (first.Row * 16) + first.Column);
 //C5
                     buff[6] = (byte)(first.VendForCountOrReceive ? 0xFF : (0x80 + first.Position));
 //678
-                    Int32 sum = (Int32)(buff[1] + buff[2] + buff[3] + buff[4] + buff[5] + buff[6]);
-                    byte valueForThetaCeeA = (byte)(sum | 0xF0);
-                    byte valueForThetaCeeB = (byte)(sum | 0x0F);
-
-                    buff[7] = valueForThetaCeeA;
-                    buff[8] = valueForThetaCeeB;
+                    Int32 sum = buff[1] + buff[2] + buff[3] + buff[4] + buff[5] + buff[6];
+                    buff[7] = (byte)(sum | 0xF0);
+                    buff[8] = (byte)(sum | 0x0F);
 //ETX
                     buff[9] = 0x03;
 
@@ -598,24 +592,21 @@ namespace ToolCubeMachine
 //STX
             vendWithSpeedBumpPacket[0] = 0x02;
 //W2
-            vendWithSpeedBumpPacket[1] = (byte)0x30;
-            vendWithSpeedBumpPacket[2] = (byte)0x30;
+            vendWithSpeedBumpPacket[1] = 0x30;
+            vendWithSpeedBumpPacket[2] = 0x30;
 //#
             vendWithSpeedBumpPacket[3] = (byte)(0x80 + Station);
 //R
             vendWithSpeedBumpPacket[4] = (byte)'H';
 //3C
-            vendWithSpeedBumpPacket[5] = (byte)(0x80 + ((byte)Data.Row * 16) + (byte)Data.Column);
+            vendWithSpeedBumpPacket[5] = (byte)(0x80 + (Data.Row * 16) + Data.Column);
 //56
             vendWithSpeedBumpPacket[6] = SpeedBump();
 //7
 //V8
-            Int32 sum = (Int32)vendWithSpeedBumpPacket[1] + vendWithSpeedBumpPacket[2] + vendWithSpeedBumpPacket[3] + vendWithSpeedBumpPacket[4] + vendWithSpeedBumpPacket[5] + vendWithSpeedBumpPacket[6];
-            byte valueForThetaCeeA = (byte)(sum | 0xF0);
-            byte valueForThetaCeeB = (byte)(sum | 0x0F);
-
-            vendWithSpeedBumpPacket[7] = (byte)valueForThetaCeeA;
-            vendWithSpeedBumpPacket[8] = (byte)valueForThetaCeeB;
+            Int32 sum = vendWithSpeedBumpPacket[1] + vendWithSpeedBumpPacket[2] + vendWithSpeedBumpPacket[3] + vendWithSpeedBumpPacket[4] + vendWithSpeedBumpPacket[5] + vendWithSpeedBumpPacket[6];
+            vendWithSpeedBumpPacket[7] = (byte)(sum | 0xF0);
+            vendWithSpeedBumpPacket[8] = (byte)(sum | 0x0F);
 //ETX
             vendWithSpeedBumpPacket[9] = 0x03;
 //L
@@ -655,24 +646,21 @@ namespace ToolCubeMachine
 //STX
             homeMotor[0] = 0x02;
 //W2
-            homeMotor[1] = (byte)0x30;
-            homeMotor[2] = (byte)0x30;
+            homeMotor[1] = 0x30;
+            homeMotor[2] = 0x30;
 //#
             homeMotor[3] = (byte)(0x80 + Station);
 //O
-            homeMotor[4] = (byte)('H');
+            homeMotor[4] = (byte)'H';
 //3C R
             homeMotor[5] = (byte)(0x80 + (packet.Row * 0x10) + packet.Column);
 //56 80
             homeMotor[6] = 0x80;
 //7
 //8
-            Int32 sum = (Int32)homeMotor[1] + homeMotor[2] + homeMotor[3] + homeMotor[4] + homeMotor[5] + homeMotor[6];
-            byte valueForThetaCeeA = (byte)(sum | 0xF0);
-            byte valueForThetaCeeB = (byte)(sum | 0x0F);
-
-            homeMotor[7] = (byte)valueForThetaCeeA;
-            homeMotor[8] = (byte)valueForThetaCeeB;
+            Int32 sum = homeMotor[1] + homeMotor[2] + homeMotor[3] + homeMotor[4] + homeMotor[5] + homeMotor[6];
+            homeMotor[7] = (byte)(sum | 0xF0);
+            homeMotor[8] = (byte)(sum | 0x0F);
 //ETX
             homeMotor[9] = 0x03;
 //L
@@ -852,8 +840,8 @@ namespace ToolCubeMachine
 //STX
             resetController[0] = 0x02;
 //W2
-            resetController[1] = (byte)0x30;
-            resetController[2] = (byte)0x30;
+            resetController[1] = 0x30;
+            resetController[2] = 0x30;
 //#
             resetController[3] = (byte)(0x80 + Station);
 //R
@@ -863,12 +851,9 @@ namespace ToolCubeMachine
 //5678
             resetController[6] = 0xFF;
 
-            Int32 sum = (Int32)resetController[1] + resetController[2] + resetController[3] + resetController[4] + resetController[5] + resetController[6];
-            byte valueForThetaCeeA = (byte)(sum | 0xF0);
-            byte valueForThetaCeeB = (byte)(sum | 0x0F);
-
-            resetController[7] = (byte)valueForThetaCeeA;
-            resetController[8] = (byte)valueForThetaCeeB;
+            Int32 sum = resetController[1] + resetController[2] + resetController[3] + resetController[4] + resetController[5] + resetController[6];
+            resetController[7] = (byte)(sum | 0xF0);
+            resetController[8] = (byte)(sum | 0x0F);
 //ETX
             resetController[9] = 0x03;
 //L
