@@ -214,9 +214,6 @@ namespace ToolCubeMachine
             DateTime start = DateTime.Now;
             TimeSpan duration;
 
-            DateTime stop = DateTime.Now;
-            duration = stop.Subtract(start);
-
             // Polling starts here whether or not the vend packet was sent or accepted.
             CubeFlags status = this.GetStatus();
 
@@ -268,10 +265,10 @@ namespace ToolCubeMachine
                     string description = string.Empty;
                     // STATION.Get is keyed by the crib-bin. When it finds nothing, the logged
                     // description stays empty.
-                    STATION _Station = first == null ? null : STATION.Get(first.CribBin);
-                    if (_Station != null)
+                    STATION station = first == null ? null : STATION.Get(first.CribBin);
+                    if (station != null)
                     {
-                        description = _Station.Description1;
+                        description = station.Description1;
                     }
 
 
@@ -581,37 +578,37 @@ namespace ToolCubeMachine
         /// <summary>
         /// Sets the speed bump control in the vend firmware.
         /// </summary>
-        /// <param name="param">Object represented as a m_PacketBuilder or convertable in some way.</param>
+        /// <param name="param">Object represented as a PacketBuilder or convertable in some way.</param>
         public Object SetSpeedBump(Object param)
         {
             // A null or foreign object returns false, and no packet is sent.
-            PacketBuilder Data = param as PacketBuilder;
-            if (Data == null) return false;
+            PacketBuilder packet = param as PacketBuilder;
+            if (packet == null) return false;
 //W23CR567V8LCR
-            byte[] vendWithSpeedBumpPacket = new byte[20];
+            byte[] speedBumpPacket = new byte[20];
 //STX
-            vendWithSpeedBumpPacket[0] = 0x02;
+            speedBumpPacket[0] = 0x02;
 //W2
-            vendWithSpeedBumpPacket[1] = 0x30;
-            vendWithSpeedBumpPacket[2] = 0x30;
+            speedBumpPacket[1] = 0x30;
+            speedBumpPacket[2] = 0x30;
 //#
-            vendWithSpeedBumpPacket[3] = (byte)(0x80 + Station);
+            speedBumpPacket[3] = (byte)(0x80 + Station);
 //R
-            vendWithSpeedBumpPacket[4] = (byte)'H';
+            speedBumpPacket[4] = (byte)'H';
 //3C
-            vendWithSpeedBumpPacket[5] = (byte)(0x80 + (Data.Row * 16) + Data.Column);
+            speedBumpPacket[5] = (byte)(0x80 + (packet.Row * 16) + packet.Column);
 //56
-            vendWithSpeedBumpPacket[6] = SpeedBump();
+            speedBumpPacket[6] = SpeedBump();
 //7
 //V8
-            Int32 sum = vendWithSpeedBumpPacket[1] + vendWithSpeedBumpPacket[2] + vendWithSpeedBumpPacket[3] + vendWithSpeedBumpPacket[4] + vendWithSpeedBumpPacket[5] + vendWithSpeedBumpPacket[6];
-            vendWithSpeedBumpPacket[7] = (byte)(sum | 0xF0);
-            vendWithSpeedBumpPacket[8] = (byte)(sum | 0x0F);
+            Int32 sum = speedBumpPacket[1] + speedBumpPacket[2] + speedBumpPacket[3] + speedBumpPacket[4] + speedBumpPacket[5] + speedBumpPacket[6];
+            speedBumpPacket[7] = (byte)(sum | 0xF0);
+            speedBumpPacket[8] = (byte)(sum | 0x0F);
 //ETX
-            vendWithSpeedBumpPacket[9] = 0x03;
+            speedBumpPacket[9] = 0x03;
 //L
             CubeFlags status;
-            return this.SerialSend(vendWithSpeedBumpPacket, waitForStatus: false, status: out status);
+            return this.SerialSend(speedBumpPacket, waitForStatus: false, status: out status);
         }
 
         /// <summary>
