@@ -238,9 +238,8 @@ namespace ToolCubeMachine {
             
             // Offset from the packet's starting drawer; it ends clamped to zero or above, but no
             // upper clamp against Groups happens here.
-            int TheoreticalDrawerNumber;
-            int NeedDrawersInHalfstep;
-            int quantity;
+            int drawerOffset;
+            int fullDrawersNeeded;
 
             // cannot request more than all compartments in all drawers
             if(compartmentsNeeded > (packet.Groups * packet.CompartmentsUsed)) {
@@ -253,47 +252,46 @@ namespace ToolCubeMachine {
             // the drawer from ever opening
             
             int emptyRemainder = compartmentsNeeded % packet.CompartmentsUsed;
-            // compartmentsNeeded / CompartmentsUsed is integer division, so the value is already
-            // floored before the double cast and Math.Round has nothing to round. Example: 7
-            // needed with 3 per drawer gives 2, not 2.33.
-            NeedDrawersInHalfstep = (int)Math.Round((double)(compartmentsNeeded / packet.CompartmentsUsed), 0);
+            // Integer division counts the full drawers. Example: 7 needed with 3 per drawer gives
+            // 2, not 2.33.
+            fullDrawersNeeded = compartmentsNeeded / packet.CompartmentsUsed;
 
             // Example with defaultQty 5, CompartmentsUsed 3, Groups 2 and binQuantity 35: 7
             // compartments, remainder 1 and 2 full drawers, so the drawer offset is 2 and
             // RealQuantity is 5.
             if(emptyRemainder > 0) {
                 // used a partial compartment
-                TheoreticalDrawerNumber = NeedDrawersInHalfstep;
+                drawerOffset = fullDrawersNeeded;
             } else {
                 // used zero partial compartments, can release extra drawer
-                TheoreticalDrawerNumber = NeedDrawersInHalfstep - 1;
+                drawerOffset = fullDrawersNeeded - 1;
             }
 
             // we are a redo, our remainder is 0, but we can open another group/drawer
             // remainder 1 = we're 1 step into this new drawer
             // remainder 2 = we're 2 steps into this new drawer
-            if(packet.Redo && emptyRemainder == 0 && NeedDrawersInHalfstep < packet.Groups) {
+            if(packet.Redo && emptyRemainder == 0 && fullDrawersNeeded < packet.Groups) {
                 // A redo with an exact fill steps one drawer further while a later drawer still
                 // exists in the group, so the next, empty drawer is the one shown.
-                TheoreticalDrawerNumber += 1;
+                drawerOffset += 1;
             }
 
             // we cannot open a negative drawer
-            if(TheoreticalDrawerNumber < 0) {
+            if(drawerOffset < 0) {
                 // With binQuantity below defaultQty, compartmentsNeeded is 0 and the offset would
                 // be -1 here.
-                TheoreticalDrawerNumber = 0;
+                drawerOffset = 0;
             }
 
             // Change the drawer so it opens more than one drawer
             // either check or redo
-            packet.Drawer = packet.Drawer + TheoreticalDrawerNumber;
+            packet.Drawer = packet.Drawer + drawerOffset;
 
             if(emptyRemainder > 0) {
                 // Only the partly used drawer's compartments are exposed, in whole multiples of
                 // defaultQty. Example: remainder 2 with defaultQty 5 gives 10.
                 packet.RealQuantity = emptyRemainder * defaultQty;
-            } else if(packet.Redo && (NeedDrawersInHalfstep < packet.Groups)) {
+            } else if(packet.Redo && (fullDrawersNeeded < packet.Groups)) {
                 // check, always show no compartments to exclude
                 // receive, always show no compartments to include
                 packet.RealQuantity = 0;
@@ -311,7 +309,7 @@ namespace ToolCubeMachine {
         /// <param name="cribBin">The just issued CribBin</param>
         /// <returns>If this new button will be available to the user after the Issue() function completes</returns>
         public bool UserChoosesIssueQuantity(string cribBin) {
-            string b = ValviVik.ATR.MachineManagement.Utilities.BinOf(cribBin);
+            string bin = ValviVik.ATR.MachineManagement.Utilities.BinOf(cribBin);
             // If true the user can issue a quantity
             bool enabled = false;
 
@@ -319,7 +317,7 @@ namespace ToolCubeMachine {
                 enabled = true;
             } else {
                 int drawer = 0;
-                string[] split = b.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] split = bin.Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
                 // The button is offered only when the third dash field of the bin is drawer 1 and
                 // the bin is not marked as grouped, meaning a fourth field that starts with 'G'.
                 if(split.Length > 2 && int.TryParse(split[2], out drawer) && drawer == 1) {
